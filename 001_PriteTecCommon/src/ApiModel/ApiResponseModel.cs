@@ -11,13 +11,13 @@ namespace PriteTec.Common.ApiModel
     /// </summary>
     public enum ApiResponseCode
     {
-        SUCCESS = 10000,
-        ERROR_UNKNOWN,
-        ERROR_URI_FORMAT,
-        ERROR_JSON_FORMAT,
-        ERROR_NOT_EXIST_VID,
-        ERROR_NOT_EXIST_EVENT_TYPE,
-        ERROR_NEED_TO_RESET_THRESHOLD
+        RESP_SUCCESS = 10000,
+        RESP_SERVER_ERROR,
+        RESP_ERROR_VID,
+        RESP_ERROR_PAYLOAD,
+        RESP_NODATA_DB,
+        RESP_FAIL,
+        RESP_ERROR_PARAM
     }
 
     public class ApiResponseModel
@@ -27,7 +27,7 @@ namespace PriteTec.Common.ApiModel
         /// <summary>
         /// Defaults to an error, so a reply built without a code never reads as success.
         /// </summary>
-        private ApiResponseCode code = ApiResponseCode.ERROR_UNKNOWN;
+        private ApiResponseCode code = ApiResponseCode.RESP_SERVER_ERROR;
         private AbsRecord data = null;
 
         public static ApiResponseModel newInstance(ApiResponseCode code)

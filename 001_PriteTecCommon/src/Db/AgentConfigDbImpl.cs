@@ -141,7 +141,7 @@ namespace PriteTec.Common.Db
             {
                 using (var db = new LiteDatabase(dbName))
                 {
-                    if (GetCollection(db).Delete(x => x.VSpaceServerId == vSpaceServerId) > 0)
+                    if (GetCollection(db).DeleteMany(x => x.VSpaceServerId == vSpaceServerId) > 0)
                     {
                         return true;
                     }
@@ -149,9 +149,11 @@ namespace PriteTec.Common.Db
                 return false;
             }
         }
-        private LiteCollection<AgentConfigRecord> GetCollection(LiteDatabase db)
+        private ILiteCollection<AgentConfigRecord> GetCollection(LiteDatabase db)
         {
-            return db.GetCollection<AgentConfigRecord>(dbTableName);
+            var col = db.GetCollection<AgentConfigRecord>(dbTableName);
+            col.EnsureIndex(x => x.VSpaceServerId);
+            return col;
         }
 
         private bool Insert(AgentConfigRecord record)

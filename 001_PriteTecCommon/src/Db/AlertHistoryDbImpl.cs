@@ -77,7 +77,7 @@ namespace PriteTec.Common.Db
             {
                 using (var db = new LiteDatabase(dbName))
                 {
-                    int deleteCount = GetCollection(db).Delete(x => x.Id == id);
+                    int deleteCount = GetCollection(db).DeleteMany(x => x.Id == id);
 
                     if (deleteCount > 0)
                     {
@@ -98,12 +98,12 @@ namespace PriteTec.Common.Db
             {
                 using (var db = new LiteDatabase(dbName))
                 {
-                    return GetCollection(db).Delete(x => x.TimeStamp < timeStamp);
+                    return GetCollection(db).DeleteMany(x => x.TimeStamp < timeStamp);
                 }
             }
         }
 
-        private LiteCollection<AlertRecord> GetCollection(LiteDatabase db)
+        private ILiteCollection<AlertRecord> GetCollection(LiteDatabase db)
         {
             return db.GetCollection<AlertRecord>(dbTableName);
         }

@@ -77,7 +77,7 @@ namespace PriteTec.Common.Db
             {
                 using (var db = new LiteDatabase(dbName))
                 {
-                    int deleteCount = db.GetCollection<MonitorRecord>(dbTableName).Delete(x => x.Id == id);
+                    int deleteCount = db.GetCollection<MonitorRecord>(dbTableName).DeleteMany(x => x.Id == id);
 
                     if (deleteCount > 0)
                     {
@@ -98,7 +98,7 @@ namespace PriteTec.Common.Db
             {
                 using (var db = new LiteDatabase(dbName))
                 {
-                    return db.GetCollection<MonitorRecord>(dbTableName).Delete(x => x.TimeStamp < timeStamp);
+                    return db.GetCollection<MonitorRecord>(dbTableName).DeleteMany(x => x.TimeStamp < timeStamp);
                 }
             }
         }

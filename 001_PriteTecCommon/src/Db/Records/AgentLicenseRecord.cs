@@ -11,7 +11,6 @@ namespace PriteTec.Common.Db.Records
         /// <summary>
         /// Indexed so records can be looked up by server id.
         /// </summary>
-        [BsonIndex]
         private string vSpaceServerId;
         [JsonIgnoreAttribute]
         public string VSpaceServerId { get => vSpaceServerId; set => vSpaceServerId = value; }

@@ -122,7 +122,7 @@ namespace PriteTec.Server.Services.Data.Impl
             {
                 using (var db = new LiteDatabase(dbName))
                 {
-                    if (GetCollection(db).Delete(x => x.VSpaceServerId == vid) > 0)
+                    if (GetCollection(db).DeleteMany(x => x.VSpaceServerId == vid) > 0)
                     {
                         return true;
                     }
@@ -131,9 +131,11 @@ namespace PriteTec.Server.Services.Data.Impl
             }
         }
 
-        private LiteCollection<AgentLicenseRecord> GetCollection(LiteDatabase db)
+        private ILiteCollection<AgentLicenseRecord> GetCollection(LiteDatabase db)
         {
-            return db.GetCollection<AgentLicenseRecord>(dbTableName);
+            var col = db.GetCollection<AgentLicenseRecord>(dbTableName);
+            col.EnsureIndex(x => x.VSpaceServerId);
+            return col;
         }
 
         private bool Insert(AgentLicenseRecord record)

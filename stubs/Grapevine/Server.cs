@@ -187,14 +187,7 @@ namespace Grapevine.Server
             }
             finally
             {
-                try
-                {
-                    listenerContext.Response.Close();
-                }
-                catch (Exception)
-                {
-                    // Already sent and closed by SendResponse.
-                }
+                listenerContext.Response.Close();
             }
         }
 
@@ -230,7 +223,8 @@ namespace Grapevine.Server
             public string ContentType { get; set; }
 
             /// <summary>
-            /// Sends the text as UTF-8 with status 200; every caller passes false for compress.
+            /// Sends the text as UTF-8 with status 200; every caller passes false for compress. Handle
+            /// closes the response after the route returns.
             /// </summary>
             public void SendResponse(string response, bool compress)
             {
@@ -239,7 +233,6 @@ namespace Grapevine.Server
                 context.Response.ContentType = ContentType;
                 context.Response.ContentLength64 = body.Length;
                 context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
             }
         }
     }

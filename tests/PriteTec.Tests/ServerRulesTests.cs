@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using PriteTec.Common.ApiModel;
 using PriteTec.Common.Db;
@@ -8,6 +9,7 @@ using PriteTec.Common.Db.Records;
 using PriteTec.Common.Utils;
 using PriteTec.Server.Configs;
 using PriteTec.Server.Services.Data;
+using PriteTec.Server.Services.Data.Impl;
 using PriteTec.Server.Services.Model;
 using Xunit;
 
@@ -98,6 +100,29 @@ namespace PriteTec.Tests
             Assert.Empty(db.GetRecords(0));
             Assert.Equal(1, db.Clear(2000));
             Assert.Equal(new[] { "v3000", "v2000" }, db.GetAll().Select(r => r.MonitorValue));
+        }
+
+        [Fact]
+        public async Task StoreReadsWaitForWritesThroughTheSameInstance()
+        {
+            var configs = AgentConfigDbImpl.NewInstance("pritetec_test.db", "TBL_AGENT_CONFIG");
+            var licenses = AgentLicenseDbImpl.NewInstance("pritetec_test.db", "TBL_AGENT_LICENSE");
+            string vid = ServerFixture.NewVid();
+            var writer = Task.Run(() =>
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    Assert.True(configs.AddOrUpdate(new AgentConfigRecord { VSpaceServerId = vid, CpuUsage = i }));
+                    Assert.True(licenses.AddOrUpdate(new AgentLicenseRecord { VSpaceServerId = vid }));
+                }
+            });
+            while (!writer.IsCompleted)
+            {
+                configs.Get(vid);
+                licenses.Get(vid);
+            }
+            await writer;
+            Assert.Equal(99, configs.Get(vid).CpuUsage);
         }
 
         [Fact]

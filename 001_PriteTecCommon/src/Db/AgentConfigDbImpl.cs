@@ -74,9 +74,12 @@ namespace PriteTec.Common.Db
         /// <returns></returns>
         public AgentConfigRecord Get(string vSpaceServerId)
         {
-            using (var db = new LiteDatabase(dbName))
+            lock (lockObject)
             {
-                return GetCollection(db).FindOne(x => x.VSpaceServerId == vSpaceServerId);
+                using (var db = new LiteDatabase(dbName))
+                {
+                    return GetCollection(db).FindOne(x => x.VSpaceServerId == vSpaceServerId);
+                }
             }
         }
 

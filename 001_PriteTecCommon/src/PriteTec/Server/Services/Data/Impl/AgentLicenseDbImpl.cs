@@ -55,9 +55,12 @@ namespace PriteTec.Server.Services.Data.Impl
         /// <returns></returns>
         public AgentLicenseRecord Get(string vid)
         {
-            using (var db = new LiteDatabase(dbName))
+            lock (lockObject)
             {
-                return GetCollection(db).FindOne(x => x.VSpaceServerId == vid);
+                using (var db = new LiteDatabase(dbName))
+                {
+                    return GetCollection(db).FindOne(x => x.VSpaceServerId == vid);
+                }
             }
         }
 

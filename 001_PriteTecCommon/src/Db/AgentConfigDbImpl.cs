@@ -30,14 +30,17 @@ namespace PriteTec.Common.Db
                 RalneRo.Error(logger, "record or vid is null");
                 return false;
             }
-            var findOneRecord = Get(record.VSpaceServerId);
-            if(findOneRecord !=null)
+            lock (lockObject)
             {
-                record.Id = findOneRecord.Id;
-                return Update(record);
-            }else
-            {
-                return Insert(record);
+                var findOneRecord = Get(record.VSpaceServerId);
+                if(findOneRecord !=null)
+                {
+                    record.Id = findOneRecord.Id;
+                    return Update(record);
+                }else
+                {
+                    return Insert(record);
+                }
             }
         }
 

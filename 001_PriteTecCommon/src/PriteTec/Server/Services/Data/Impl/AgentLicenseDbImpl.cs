@@ -34,17 +34,20 @@ namespace PriteTec.Server.Services.Data.Impl
                 RalneRo.Error(logger, "record or vid is null");
                 return false;
             }
-            var findOneRecord = Get(record.VSpaceServerId);
-            if (findOneRecord != null)
+            lock (lockObject)
             {
-                findOneRecord.VSpaceServerId = record.VSpaceServerId;
-                findOneRecord.License = record.License;
-                findOneRecord.TimeStamp = DateTimeConverter.GetCurrentUnixTime();
-                return Update(findOneRecord);
-            }
-            else
-            {
-                return Insert(record);
+                var findOneRecord = Get(record.VSpaceServerId);
+                if (findOneRecord != null)
+                {
+                    findOneRecord.VSpaceServerId = record.VSpaceServerId;
+                    findOneRecord.License = record.License;
+                    findOneRecord.TimeStamp = DateTimeConverter.GetCurrentUnixTime();
+                    return Update(findOneRecord);
+                }
+                else
+                {
+                    return Insert(record);
+                }
             }
         }
 

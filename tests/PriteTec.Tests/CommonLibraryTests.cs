@@ -55,12 +55,13 @@ namespace PriteTec.Tests
         }
 
         [Fact]
-        public void EncryptionRoundTripsAndAWrongPasswordDoesNotGiveTheTextBack()
+        public void EncryptionRoundTripsAndAWrongPasswordOrCorruptDataGivesNull()
         {
             string secret = EncDecryptor.Encrypt("agent secret", "password");
             Assert.NotEqual("agent secret", secret);
             Assert.Equal("agent secret", EncDecryptor.Decrypt(secret, "password"));
-            Assert.NotEqual("agent secret", EncDecryptor.Decrypt(secret, "wrong"));
+            Assert.Null(EncDecryptor.Decrypt(secret, "wrong"));
+            Assert.Null(EncDecryptor.Decrypt(new byte[] { 1, 2, 3 }, "password"));
 
             byte[] bytes = { 0, 1, 2, 250 };
             Assert.Equal(bytes, EncDecryptor.Decrypt(EncDecryptor.Encrypt(bytes, "password"), "password"));

@@ -39,7 +39,7 @@ namespace PriteTec.Common.Utils
             }
             catch (Exception)
             {
-                return new byte[0];
+                return null;
             }
         }
 
@@ -51,7 +51,7 @@ namespace PriteTec.Common.Utils
         public static string Decrypt(string text, string password)
         {
             byte[] buff = Decrypt(Convert.FromBase64String(text), password);
-            return UTF8Encoding.UTF8.GetString(buff);
+            return buff == null ? null : UTF8Encoding.UTF8.GetString(buff);
         }
 
         private static byte[] Transform(byte[] input, ICryptoTransform CryptoTransform)

@@ -22,13 +22,17 @@ namespace PriteTec.Common
         public static string GetOwnerAccountName(int processId)
         {
             var query = "Select * From Win32_Process Where ProcessID = " + processId;
-            var searcher = new ManagementObjectSearcher(query);
-
-            foreach (ManagementObject mo in searcher.Get())
+            using (var searcher = new ManagementObjectSearcher(query))
             {
-                var owner = new string[2] { string.Empty, string.Empty };
-                if (Convert.ToInt32(mo.InvokeMethod("GetOwner", owner)) == 0)
-                    return owner[1] + "\\" + owner[0];
+                foreach (ManagementObject mo in searcher.Get())
+                {
+                    using (mo)
+                    {
+                        var owner = new string[2] { string.Empty, string.Empty };
+                        if (Convert.ToInt32(mo.InvokeMethod("GetOwner", owner)) == 0)
+                            return owner[1] + "\\" + owner[0];
+                    }
+                }
             }
             return "NO OWNER";
         }
@@ -36,14 +40,16 @@ namespace PriteTec.Common
 
         public static float GetProcessUsage(int processId)
         {
-            var counter = GetProcessPerformanceCounter(processId);
-            if(counter == null)
+            using (var counter = GetProcessPerformanceCounter(processId))
             {
-                return 0;
+                if(counter == null)
+                {
+                    return 0;
+                }
+                counter.NextValue();
+                Thread.Sleep(500);
+                return (float)counter.NextValue() / Environment.ProcessorCount;
             }
-            counter.NextValue();
-            Thread.Sleep(500);
-            return (float)counter.NextValue() / Environment.ProcessorCount;
         }
 
         public static PerformanceCounter GetProcessPerformanceCounter(int processId)
@@ -61,6 +67,7 @@ namespace PriteTec.Common
             var process = Process.GetProcessById(processId);
 
             string processName = Path.GetFileNameWithoutExtension(process.ProcessName);
+            process.Dispose();
 
             //performance counter of a multiple process instances
             PerformanceCounterCategory performanceCounterCategory = new PerformanceCounterCategory("Process");

@@ -13,7 +13,7 @@ namespace System.Management
     /// <summary>
     /// Runs "Select * From Win32_Process Where ProcessID = N": one object for a running process.
     /// </summary>
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string query;
 
@@ -32,12 +32,19 @@ namespace System.Management
             }
             return result;
         }
+
+        /// <summary>
+        /// Holds nothing to release here; WMI's searcher frees its COM objects.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     /// <summary>
     /// A Win32_Process object (GetOwner) or the Win32_OperatingSystem object (LastBootUpTime).
     /// </summary>
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly string path;
 
@@ -84,6 +91,10 @@ namespace System.Management
             args[0] = account ?? uid;
             args[1] = Environment.MachineName;
             return 0u;
+        }
+
+        public void Dispose()
+        {
         }
     }
 

@@ -106,7 +106,7 @@ namespace PriteTec.Tests
         public async Task StoreReadsWaitForWritesThroughTheSameInstance()
         {
             var configs = AgentConfigDbImpl.NewInstance("pritetec_test.db", "TBL_AGENT_CONFIG");
-            var licenses = AgentLicenseDbImpl.NewInstance("pritetec_test.db", "TBL_AGENT_LICENSE");
+            var licenses = AgentLicenseDbImpl.NewInstance("pritetec_license_test.db", "TBL_AGENT_LICENSE");
             string vid = ServerFixture.NewVid();
             var writer = Task.Run(() =>
             {

@@ -1,5 +1,6 @@
 using System.Linq;
 using PriteTec.Common.ApiModel;
+using PriteTec.Server.Configs;
 using PriteTec.Server.Services.Data;
 using Xunit;
 using static PriteTec.Tests.ServerFixture;
@@ -36,6 +37,19 @@ namespace PriteTec.Tests
 
             Assert.Equal(Code(ApiResponseCode.RESP_SUCCESS), (int)Call("DELETE", path)["code"]);
             Assert.Null(DataServiceFactory.CreateAgentConfigDataService().Get(path.Split('/')[2]));
+
+            // New defaults take the configured agent report interval, as POST does.
+            try
+            {
+                ReportConfigManager.GetInstance().SetAgentReportInterval(90000);
+                Assert.Equal(90000L, (long)Call("GET", path)["data"]["reportInterval"]);
+                Assert.Equal(90000L, (long)Call("GET", path)["data"]["reportInterval"]);
+            }
+            finally
+            {
+                ReportConfigManager.GetInstance().SetAgentReportInterval(300000);
+                Call("DELETE", path);
+            }
         }
 
         [Fact]

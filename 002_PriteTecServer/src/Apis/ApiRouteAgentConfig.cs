@@ -55,8 +55,7 @@ namespace PriteTec.Server.Apis
                     // success, so a first GET from a new host never reports missing data.
                     AgentConfigRecord defaultRecord = new AgentConfigRecord();
                     defaultRecord.VSpaceServerId = vid;
-                    // This value is overwritten a few lines below with a fixed 300000, so the
-                    // configured interval does not end up in the default record.
+                    // The report interval comes from server configuration, as in POST.
                     defaultRecord.ReportInterval = ReportConfigManager.GetInstance().GetAgentReportInterval();
                     defaultRecord.CpuUsage = 75;
                     defaultRecord.MemoryUsage = 75;
@@ -66,7 +65,6 @@ namespace PriteTec.Server.Apis
                     // minutes), which fits the 60000 subtracted from the timestamp below.
                     defaultRecord.AlertInterval = 120000L;
                     defaultRecord.MonitorInterval = 300000L;
-                    defaultRecord.ReportInterval = 300000L;
                     // The timestamp is set 60000 units before now.
                     defaultRecord.TimeStamp = DateTimeConverter.GetCurrentUnixTime() - 60000;
 

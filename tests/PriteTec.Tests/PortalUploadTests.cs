@@ -4,6 +4,7 @@ using PriteTec.Server;
 using PriteTec.Server.Configs;
 using PriteTec.Server.Services;
 using PriteTec.Server.Services.Data;
+using PriteTec.Server.Services.Tasks;
 using Xunit;
 using static PriteTec.Tests.ServerFixture;
 
@@ -47,9 +48,12 @@ namespace PriteTec.Tests
             {
                 ReportConfigManager.GetInstance().SetServerReportInterval(30001);
                 MonitorServerManager.GetInstance().RestartReportTask();
+                // A second start replaces the timer rather than adding one.
+                ScheduledReportTask.GetInstance().Start();
                 TestLog.Clear();
                 Assert.True(TestLog.WaitFor("OnTick called", 40));
                 Assert.True(TestLog.WaitFor("AccessToken is empty", 10));
+                Assert.Equal(1, TestLog.Count("OnTick called"));
                 Assert.Contains(DataServiceFactory.CreateMonitorHistoryDataService().Records(int.MaxValue), r => r.MonitorValue == monitor);
             }
             finally

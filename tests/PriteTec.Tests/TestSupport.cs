@@ -48,6 +48,11 @@ namespace PriteTec.Tests
             }
             return false;
         }
+
+        public static int Count(string text)
+        {
+            return target.Logs.ToArray().Count(line => line.Contains(text));
+        }
     }
 
     /// <summary>

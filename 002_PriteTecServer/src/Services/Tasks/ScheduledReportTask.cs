@@ -32,12 +32,17 @@ namespace PriteTec.Server.Services.Tasks
         }
 
         /// <summary>
-        /// Each call builds a new timer from the current server interval in milliseconds. For
-        /// example, 300000 fires every five minutes.
+        /// Each call replaces the timer with a new one from the current server interval in
+        /// milliseconds. For example, 300000 fires every five minutes.
         /// </summary>
         public void Start()
         {
             RalneRo.Debug(logger, "Start() called");
+
+            if (timer != null)
+            {
+                timer.Dispose();
+            }
 
             timer = new System.Timers.Timer();
 

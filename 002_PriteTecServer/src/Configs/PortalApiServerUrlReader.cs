@@ -23,11 +23,13 @@ namespace PriteTec.Server.Configs
         {
             try
             {
-                RegistryKey rk = PortalApiServerUrlReader.GetRegistryKey(KEY_PATH);
-                if (rk != null)
+                using (RegistryKey rk = PortalApiServerUrlReader.GetRegistryKey(KEY_PATH))
                 {
-                    // MPortalURL
-                    return new Uri(rk.GetValue("MPortalURL").ToString()).Host;
+                    if (rk != null)
+                    {
+                        // MPortalURL
+                        return new Uri(rk.GetValue("MPortalURL").ToString()).Host;
+                    }
                 }
                 
                 return null;
@@ -47,7 +49,10 @@ namespace PriteTec.Server.Configs
 
             if (!string.IsNullOrEmpty(keyPath))
             {
-                return rk.OpenSubKey(keyPath);
+                using (rk)
+                {
+                    return rk.OpenSubKey(keyPath);
+                }
             }
             return rk;
         }

@@ -38,7 +38,8 @@ namespace PriteTec.Tests
             Assert.Equal(Code(ApiResponseCode.RESP_SUCCESS), (int)Call("DELETE", path)["code"]);
             Assert.Null(DataServiceFactory.CreateAgentConfigDataService().Get(path.Split('/')[2]));
 
-            // New defaults take the configured agent report interval, as POST does.
+            // New defaults, as returned and then as stored, take the configured agent report interval,
+            // as POST does.
             try
             {
                 ReportConfigManager.GetInstance().SetAgentReportInterval(90000);

@@ -18,7 +18,7 @@ namespace PriteTec.Server.Services.Data
         protected const Int64 SEVEN_DAYS = ONE_DAY * 7;
 
         // curr unix timestamp - (1000 * 60 * 60 * 24 * 7)
-        protected Int64 GetMinTimestmap()
+        protected Int64 GetMinTimestamp()
         {
             return DateTimeConverter.GetCurrentUnixTime() - SEVEN_DAYS;
         }

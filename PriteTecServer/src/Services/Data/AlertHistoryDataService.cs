@@ -43,7 +43,7 @@ namespace PriteTec.Server.Services.Data
         /// </summary>
         public List<AlertRecord> GetRecords(int count)
         {
-            int removedRows = dbImpl.Clear(GetMinTimestmap());
+            int removedRows = dbImpl.Clear(GetMinTimestamp());
             RalneRo.Debug(logger, "Cleared records count : " + removedRows);
 
             List<AlertRecord> list = dbImpl.GetRecords(count);

@@ -53,7 +53,7 @@ namespace PriteTec.Server.Services.Data
         /// </summary>
         public List<MonitorRecord> Records(int count)
         {
-            dbImpl.Clear(GetMinTimestmap());
+            dbImpl.Clear(GetMinTimestamp());
 
             List<MonitorRecord> list = dbImpl.GetRecords(count);
             if (list == null || list.Count == 0)

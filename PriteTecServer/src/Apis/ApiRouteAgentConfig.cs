@@ -243,9 +243,9 @@ namespace PriteTec.Server.Apis
 
                 // As with the license route, a false result is reported as a server error; a
                 // missing record is not told apart from a failure.
-                bool isQueued = DataServiceFactory.CreateAgentConfigDataService().Delete(vid);
+                bool isDeleted = DataServiceFactory.CreateAgentConfigDataService().Delete(vid);
 
-                if (isQueued)
+                if (isDeleted)
                 {
                     httpResponse.SendResponse(ApiResponseModel.GetJsonResponse(ApiResponseCode.RESP_SUCCESS), false);
                 }

@@ -155,11 +155,11 @@ namespace PriteTec.Server.Apis
                     return context;
                 }
 
-                // Named isQueued because the service result is reported only as success or server
-                // error; a false result is not told apart from a failure.
-                bool isQueued = DataServiceFactory.CreateAgentLicenseService().Delete(vid);
+                // The service result is reported only as success or server error; a false result
+                // is not told apart from a failure.
+                bool isDeleted = DataServiceFactory.CreateAgentLicenseService().Delete(vid);
 
-                if (isQueued)
+                if (isDeleted)
                 {
                     httpResponse.SendResponse(ApiResponseModel.GetJsonResponse(ApiResponseCode.RESP_SUCCESS), false);
                 }

@@ -46,8 +46,8 @@ namespace PriteTec.Common
         public static string[] GetInstanceNames(string categoryName)
         {
 
-            PerformanceCounterCategory perfthisCounter = new PerformanceCounterCategory(string.IsNullOrEmpty(categoryName) ? "Network Adapter" : categoryName);
-            return perfthisCounter.GetInstanceNames();
+            PerformanceCounterCategory perfCategory = new PerformanceCounterCategory(string.IsNullOrEmpty(categoryName) ? "Network Adapter" : categoryName);
+            return perfCategory.GetInstanceNames();
         }
 
         

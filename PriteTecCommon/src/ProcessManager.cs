@@ -48,7 +48,7 @@ namespace PriteTec.Common
                 }
                 counter.NextValue();
                 Thread.Sleep(500);
-                return (float)counter.NextValue() / Environment.ProcessorCount;
+                return counter.NextValue() / Environment.ProcessorCount;
             }
         }
 

@@ -109,8 +109,7 @@ namespace PriteTec.Common.Db
             {
                 using (var db = new LiteDatabase(dbName))
                 {
-                    // The returned id is cast to int, and success means it is positive.
-                    if ((int)db.GetCollection<MonitorRecord>(dbTableName).Insert(record) > 0)
+                    if (db.GetCollection<MonitorRecord>(dbTableName).Insert(record) > 0)
                     {
                         return true;
                     }

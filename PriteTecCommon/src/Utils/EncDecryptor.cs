@@ -62,7 +62,7 @@ namespace PriteTec.Common.Utils
             cryptStream.FlushFinalBlock();
             memStream.Position = 0;
             byte[] result = new byte[Convert.ToInt32(memStream.Length)];
-            memStream.Read(result, 0, Convert.ToInt32(result.Length));
+            memStream.Read(result, 0, result.Length);
             memStream.Close();
             cryptStream.Close();
 

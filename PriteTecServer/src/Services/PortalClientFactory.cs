@@ -12,13 +12,12 @@ namespace PriteTec.Server.Services
     {
         public static RestClient CreatePortalClient()
         {
-            RestClient client = new RestClient()
+            return new RestClient()
             {
                 Host = GetPortalDomainName(),
                 Port = 443,
                 Scheme = UriScheme.Https
             };
-            return client;
         }
 
         public static RestRequest CreatePostMonitorValuesRequest(string accessToken)
@@ -37,14 +36,13 @@ namespace PriteTec.Server.Services
         /// </summary>
         private static RestRequest CreatePostRequest(string accessToken, string resUrl)
         {
-            RestRequest request = new RestRequest()
+            return new RestRequest()
             {
                 Headers = { { "x-garrovia-access-token", accessToken } },
                 Resource = resUrl,
                 HttpMethod = HttpMethod.POST,
                 ContentType = ContentType.JSON
             };
-            return request;
         }
 
         /// <summary>

@@ -5,8 +5,8 @@ namespace PriteTec.Server.Configs
     /// </summary>
     public class ReportConfigManager
     {
-        private const long THIRTY_SECONDS = 30000;
-        private const long FIVE_MINUTES = 300000;
+        public const long THIRTY_SECONDS = 30000;
+        public const long FIVE_MINUTES = 300000;
 
         private static ReportConfigManager instance = new ReportConfigManager();
 

@@ -200,39 +200,39 @@ namespace PriteTec.Server.Services
 
                         // 300000 ms (five minutes) is used for a key that is absent from the
                         // response.
-                        long v1 = 300000;
-                        long v2 = 300000;
+                        long agentInterval = Configs.ReportConfigManager.FIVE_MINUTES;
+                        long serverInterval = Configs.ReportConfigManager.FIVE_MINUTES;
 
                         if ("agentReportingFrequency" == name1)
                         {
                             // long.Parse throws on a missing or non-numeric value, and the method
                             // then returns false.
-                            v1 = long.Parse((string)jsonObj["data"][0]["value"]);
+                            agentInterval = long.Parse((string)jsonObj["data"][0]["value"]);
                         }
                         else if ("agentReportingFrequency" == name2)
                         {
-                            v1 = long.Parse((string)jsonObj["data"][1]["value"]);
+                            agentInterval = long.Parse((string)jsonObj["data"][1]["value"]);
                         }
 
                         if ("serverReportingFrequency" == name1)
                         {
-                            v2 = long.Parse((string)jsonObj["data"][0]["value"]);
+                            serverInterval = long.Parse((string)jsonObj["data"][0]["value"]);
                         }
                         else if ("serverReportingFrequency" == name2)
                         {
-                            v2 = long.Parse((string)jsonObj["data"][1]["value"]);
+                            serverInterval = long.Parse((string)jsonObj["data"][1]["value"]);
                         }
 
                         // UpdateAgentReportInterval refuses 30000 or less. Its result is only
                         // logged.
-                        bool updResult =  DataServiceFactory.CreateAgentConfigDataService().UpdateAgentReportInterval(v1);
+                        bool updResult =  DataServiceFactory.CreateAgentConfigDataService().UpdateAgentReportInterval(agentInterval);
 
-                        long orgInternal = Configs.ReportConfigManager.GetInstance().GetServerReportInterval();
+                        long orgInterval = Configs.ReportConfigManager.GetInstance().GetServerReportInterval();
                         // The timer is rebuilt only when the value differs from the current
                         // interval. An unchanged value leaves the running timer alone.
-                        if (orgInternal != v2)
+                        if (orgInterval != serverInterval)
                         {
-                            Configs.ReportConfigManager.GetInstance().SetServerReportInterval(v2);
+                            Configs.ReportConfigManager.GetInstance().SetServerReportInterval(serverInterval);
 
                             MonitorServerManager.GetInstance().RestartReportTask();
 
@@ -243,8 +243,8 @@ namespace PriteTec.Server.Services
                         }
 
                         RalneRo.Debug(logger, "------------------------------------------------------");
-                        RalneRo.Debug(logger, "A value and result  : " + v1 + " : " + updResult);
-                        RalneRo.Debug(logger, "S orignial : " + orgInternal + " , server value : " + v2);
+                        RalneRo.Debug(logger, "A value and result  : " + agentInterval + " : " + updResult);
+                        RalneRo.Debug(logger, "S orignial : " + orgInterval + " , server value : " + serverInterval);
                         RalneRo.Debug(logger, "------------------------------------------------------");
                         return true;
                     }

@@ -1,6 +1,7 @@
 using PriteTec.Common;
 using PriteTec.Common.Db;
 using PriteTec.Common.Db.Records;
+using PriteTec.Server.Configs;
 
 namespace PriteTec.Server.Services.Data
 {
@@ -44,7 +45,7 @@ namespace PriteTec.Server.Services.Data
         /// </summary>
         public bool UpdateAgentReportInterval(long interval)
         {
-            if (interval <= 30000)
+            if (interval <= ReportConfigManager.THIRTY_SECONDS)
             {
                 return false;
             }
